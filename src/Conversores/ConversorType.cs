@@ -1,0 +1,355 @@
+using Macross.Json.Extensions;
+using System.ComponentModel.DataAnnotations;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+
+namespace Dalrazo.Jsons.Conversores
+{
+    /// <summary>
+    /// Writes a JSON Schema describing the shape of a Type, not the Type value itself; reading a
+    /// schema back into a Type is not supported.
+    /// </summary>
+    public class ConversorType : JsonConverter<Type>
+    {
+        public override Type? Read(ref Utf8JsonReader p_lector, Type p_tipoDestino, JsonSerializerOptions p_opciones)
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// p_requerido only affects reference types here: when false, the schema is wrapped in a
+        /// oneOf with "null". Value types and Nullable&lt;T&gt; ignore it.
+        /// </summary>
+        private void Escribe(Utf8JsonWriter p_escritor, Type p_tipo, JsonSerializerOptions p_opciones, bool p_requerido)
+        {
+            // Enums are checked first because they are also value types and would otherwise fall
+            // into the numeric branch.
+            if(p_tipo.IsEnum)
+            {
+                EscribeEnum(p_escritor, p_tipo, p_opciones);
+            }
+            else if(p_tipo == typeof(DateTime))
+            {
+                p_escritor.WritePropertyName("type");
+                p_escritor.WriteStringValue("string");
+                p_escritor.WritePropertyName("pattern");
+                // The pattern only accepts the UTC form with whole seconds, e.g.
+                // 2024-01-31T08:05:00Z; fractional seconds or an offset will not match.
+                p_escritor.WriteStringValue("(\\d{4})-(\\d{2})-(\\d{2})T(\\d{2}):(\\d{2}):(\\d{2})Z");
+            }
+            else if(p_tipo.IsAssignableTo(typeof(bool)))
+            {
+                p_escritor.WritePropertyName("type");
+                p_escritor.WriteStringValue("boolean");
+            }
+            else if(p_tipo.IsValueType && Nullable.GetUnderlyingType(p_tipo) == null)
+            {
+                p_escritor.WritePropertyName("type");
+                if(p_tipo.IsAssignableTo(typeof(byte))
+                   || p_tipo.IsAssignableTo(typeof(sbyte))
+                   || p_tipo.IsAssignableTo(typeof(short))
+                   || p_tipo.IsAssignableTo(typeof(ushort))
+                   || p_tipo.IsAssignableTo(typeof(int))
+                   || p_tipo.IsAssignableTo(typeof(uint))
+                   || p_tipo.IsAssignableTo(typeof(long))
+                   || p_tipo.IsAssignableTo(typeof(ulong)))
+                {
+                    p_escritor.WriteStringValue("integer");
+                }
+                else
+                {
+                    p_escritor.WriteStringValue("number");
+                }
+                // Minimum and maximum follow the same type order as the integer check above, so
+                // each type pairs its own bounds, e.g. sbyte gives -128..127.
+                p_escritor.WritePropertyName("minimun");
+                if(p_tipo.IsAssignableTo(typeof(byte)))
+                {
+                    p_escritor.WriteNumberValue(0);
+                }
+                else if(p_tipo.IsAssignableTo(typeof(sbyte)))
+                {
+                    p_escritor.WriteNumberValue(-128);
+                }
+                else if(p_tipo.IsAssignableTo(typeof(short)))
+                {
+                    p_escritor.WriteNumberValue(-32768);
+                }
+                else if(p_tipo.IsAssignableTo(typeof(ushort)))
+                {
+                    p_escritor.WriteNumberValue(0);
+                }
+                else if(p_tipo.IsAssignableTo(typeof(int)))
+                {
+                    p_escritor.WriteNumberValue(int.MinValue);
+                }
+                else if(p_tipo.IsAssignableTo(typeof(uint)))
+                {
+                    p_escritor.WriteNumberValue(0);
+                }
+                else if(p_tipo.IsAssignableTo(typeof(long)))
+                {
+                    p_escritor.WriteNumberValue(long.MinValue);
+                }
+                else if(p_tipo.IsAssignableTo(typeof(ulong)))
+                {
+                    p_escritor.WriteNumberValue(0);
+                }
+                else if(p_tipo.IsAssignableTo(typeof(float)))
+                {
+                    p_escritor.WriteNumberValue(float.MinValue);
+                }
+                else if(p_tipo.IsAssignableTo(typeof(double)))
+                {
+                    p_escritor.WriteNumberValue(double.MinValue);
+                }
+                else if(p_tipo.IsAssignableTo(typeof(decimal)))
+                {
+                    p_escritor.WriteNumberValue(decimal.MinValue);
+                }
+                p_escritor.WritePropertyName("maximun");
+                if(p_tipo.IsAssignableTo(typeof(byte)))
+                {
+                    p_escritor.WriteNumberValue(255);
+                }
+                else if(p_tipo.IsAssignableTo(typeof(sbyte)))
+                {
+                    p_escritor.WriteNumberValue(127);
+                }
+                else if(p_tipo.IsAssignableTo(typeof(short)))
+                {
+                    p_escritor.WriteNumberValue(32767);
+                }
+                else if(p_tipo.IsAssignableTo(typeof(ushort)))
+                {
+                    p_escritor.WriteNumberValue(65535);
+                }
+                else if(p_tipo.IsAssignableTo(typeof(int)))
+                {
+                    p_escritor.WriteNumberValue(int.MaxValue);
+                }
+                else if(p_tipo.IsAssignableTo(typeof(uint)))
+                {
+                    p_escritor.WriteNumberValue(uint.MaxValue);
+                }
+                else if(p_tipo.IsAssignableTo(typeof(long)))
+                {
+                    p_escritor.WriteNumberValue(long.MaxValue);
+                }
+                else if(p_tipo.IsAssignableTo(typeof(ulong)))
+                {
+                    p_escritor.WriteNumberValue(ulong.MaxValue);
+                }
+                else if(p_tipo.IsAssignableTo(typeof(float)))
+                {
+                    p_escritor.WriteNumberValue(float.MaxValue);
+                }
+                else if(p_tipo.IsAssignableTo(typeof(double)))
+                {
+                    p_escritor.WriteNumberValue(double.MaxValue);
+                }
+                else if(p_tipo.IsAssignableTo(typeof(decimal)))
+                {
+                    p_escritor.WriteNumberValue(decimal.MaxValue);
+                }
+            }
+            else
+            {
+                // Nullable<T> is handled before the p_requerido check so that int? yields oneOf
+                // [integer schema, null] exactly once, regardless of required.
+                if(p_tipo.IsGenericType
+                   && p_tipo.GetGenericTypeDefinition() == typeof(Nullable<>))
+                {
+                    p_escritor.WritePropertyName("oneOf");
+                    p_escritor.WriteStartArray();
+                    p_escritor.WriteStartObject();
+                    Type? tipoInterno = Nullable.GetUnderlyingType(p_tipo);
+                    // The inner value type is passed as required so it is not wrapped in a second
+                    // oneOf.
+                    Escribe(p_escritor, tipoInterno!, p_opciones, true);
+                    p_escritor.WriteEndObject();
+                    p_escritor.WriteStartObject();
+                    p_escritor.WritePropertyName("type");
+                    p_escritor.WriteStringValue("null");
+                    p_escritor.WriteEndObject();
+                    p_escritor.WriteEndArray();
+                    return;
+                }
+                // Optional reference types recurse with required=true so the inner call emits the
+                // real schema and this wrapper is not repeated endlessly.
+                if(!p_requerido)
+                {
+                    p_escritor.WritePropertyName("oneOf");
+                    p_escritor.WriteStartArray();
+                    p_escritor.WriteStartObject();
+                    Escribe(p_escritor, p_tipo, p_opciones, true);
+                    p_escritor.WriteEndObject();
+                    p_escritor.WriteStartObject();
+                    p_escritor.WritePropertyName("type");
+                    p_escritor.WriteStringValue("null");
+                    p_escritor.WriteEndObject();
+                    p_escritor.WriteEndArray();
+                    return;
+                }
+                // Arrays are tested before the IEnumerable<> check because T[] implements
+                // IEnumerable<T> but is not generic.
+                if(p_tipo.IsArray)
+                {
+                    p_escritor.WritePropertyName("type");
+                    p_escritor.WriteStringValue("array");
+                    p_escritor.WritePropertyName("items");
+                    p_escritor.WriteStartObject();
+                    Type? tipoInterno = p_tipo.GetElementType();
+                    // Element types are passed as not required, so reference-type items also
+                    // accept null.
+                    Escribe(p_escritor, tipoInterno!, p_opciones, false);
+                    p_escritor.WriteEndObject();
+                    return;
+                }
+                // string is tested before IEnumerable<> so it is never described as an array of
+                // char; string is not generic, but the order keeps that explicit.
+                if(p_tipo.IsAssignableTo(typeof(string)))
+                {
+                    p_escritor.WritePropertyName("type");
+                    p_escritor.WriteStringValue("string");
+                    return;
+                }
+                if(p_tipo.IsGenericType
+                   && p_tipo.GetInterfaces().Any(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>)))
+                {
+                    p_escritor.WritePropertyName("type");
+                    p_escritor.WriteStringValue("array");
+                    p_escritor.WritePropertyName("items");
+                    p_escritor.WriteStartObject();
+                    // The first IEnumerable<> interface decides the item type; for a dictionary
+                    // this is KeyValuePair<K,V>, described as an object.
+                    Type? tipoInterno = p_tipo.GetInterfaces().First(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>)).GetGenericArguments()[0];
+                    Escribe(p_escritor, tipoInterno, p_opciones, false);
+                    p_escritor.WriteEndObject();
+                    return;
+                }
+                if(p_tipo.IsClass)
+                {
+                    p_escritor.WritePropertyName("type");
+                    // Public instance properties and fields are both included; a member is
+                    // required only when it carries [Required].
+                    var propiedades = p_tipo.GetProperties().Select(p => new { Nombre = p.Name, Tipo = p.PropertyType, Requerido = p.GetCustomAttributes<RequiredAttribute>().Any() }).Concat(p_tipo.GetFields().Select(p => new { Nombre = p.Name, Tipo = p.FieldType, Requerido = p.GetCustomAttributes<RequiredAttribute>().Any() }));
+                    p_escritor.WriteStringValue("object");
+                    p_escritor.WritePropertyName("properties");
+                    p_escritor.WriteStartObject();
+                    foreach(var pl in propiedades)
+                    {
+                        p_escritor.WritePropertyName(pl.Nombre);
+                        p_escritor.WriteStartObject();
+                        Escribe(p_escritor, pl.Tipo, p_opciones, pl.Requerido);
+                        p_escritor.WriteEndObject();
+                    }
+                    p_escritor.WriteEndObject();
+                    p_escritor.WritePropertyName("required");
+                    p_escritor.WriteStartArray();
+                    // propiedades is a deferred query, so the reflection runs again here; the
+                    // "required" array is written even when empty.
+                    var requeridos = propiedades.Where(p => p.Requerido);
+                    foreach(var _ in requeridos)
+                    {
+                        p_escritor.WriteStringValue(_.Nombre);
+                    }
+                    p_escritor.WriteEndArray();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Emits oneOf with two alternatives: the member names as strings, or the underlying
+        /// numbers.
+        /// </summary>
+        private void EscribeEnum(Utf8JsonWriter p_escritor, Type p_tipo, JsonSerializerOptions p_opciones)
+        {
+            IEnumerable<object> valoresEnum = Enum.GetValues(p_tipo).Cast<object>();
+            p_escritor.WritePropertyName("oneOf");
+            p_escritor.WriteStartArray();
+            p_escritor.WriteStartObject();
+            p_escritor.WritePropertyName("type");
+            p_escritor.WriteStringValue("string");
+            p_escritor.WritePropertyName("enum");
+            p_escritor.WriteStartArray();
+            foreach(object _ in valoresEnum)
+            {
+                string? nombre = Enum.GetName(p_tipo, _);
+                // An [EnumMember] value, when present, replaces the C# member name, matching how
+                // JsonStringEnumMemberConverter writes it.
+                string? nombreEnum = p_tipo.GetMember(nombre!)[0].GetCustomAttributes(typeof(EnumMemberAttribute), false)
+                                                           .Cast<EnumMemberAttribute>().Select(p_enumMember => p_enumMember.Value).FirstOrDefault();
+                p_escritor.WriteStringValue(nombreEnum ?? nombre);
+            }
+            p_escritor.WriteEndArray();
+            p_escritor.WriteEndObject();
+            p_escritor.WriteStartObject();
+            p_escritor.WritePropertyName("type");
+            p_escritor.WriteStringValue("integer");
+            // Decimal covers every underlying enum type, including ulong, without overflow.
+            IEnumerable<decimal> valoresEnumDecimal = valoresEnum.Select(v => Convert.ToDecimal(v));
+            if(p_tipo.GetCustomAttributes<FlagsAttribute>().Any())
+            {
+                decimal valorMaximo = valoresEnumDecimal.Max();
+                // The maximum is the largest value plus all other distinct values. For flags 1,2,4
+                // that is 4 > 3, giving 7. If a combined member like All=7 exists, 7 > 7 is false
+                // and 7 is kept.
+                decimal sumaValoresExceptoMaximo = valoresEnumDecimal.Where(v => v != valorMaximo).Sum();
+                if(valorMaximo > sumaValoresExceptoMaximo)
+                {
+                    valorMaximo += sumaValoresExceptoMaximo;
+                }
+                p_escritor.WritePropertyName("minimun");
+                // Flag sums start at 0; negative underlying values are not represented.
+                p_escritor.WriteNumberValue(0);
+                p_escritor.WritePropertyName("maximun");
+                p_escritor.WriteNumberValue(valorMaximo);
+                p_escritor.WritePropertyName("description");
+                // The description lists every member as "number: name" so a reader can decompose a
+                // sum.
+                string descripcion = string.Join(",\r\n ", valoresEnum.Select(v =>
+                {
+                    string? nombre = Enum.GetName(p_tipo, v);
+                    string? nombreEnum = p_tipo.GetMember(nombre!)[0].GetCustomAttributes(typeof(EnumMemberAttribute), false)
+                                                               .Cast<EnumMemberAttribute>().Select(p_enumMember => p_enumMember.Value).FirstOrDefault();
+                    return $"{Convert.ToDecimal(v)}: {nombreEnum ?? nombre}";
+                }));
+                // Spanish text meaning "Sum of one or more preset values", followed by the list.
+                p_escritor.WriteStringValue("Sumatorio de uno o más valores preestablecidos.\r\n " + descripcion);
+            }
+            else
+            {
+                p_escritor.WritePropertyName("enum");
+                p_escritor.WriteStartArray();
+                foreach(decimal _ in valoresEnumDecimal)
+                {
+                    p_escritor.WriteNumberValue(_);
+                }
+                p_escritor.WriteEndArray();
+            }
+            p_escritor.WriteEndObject();
+            p_escritor.WriteEndArray();
+        }
+
+        /// <summary>
+        /// A null Type writes JSON null; otherwise the root object declares draft 2020-12 and the
+        /// top-level type is treated as optional.
+        /// </summary>
+        public override void Write(Utf8JsonWriter p_escritor, Type p_valor, JsonSerializerOptions p_opciones)
+        {
+            if(p_valor is null)
+            {
+                p_escritor.WriteNullValue();
+                return;
+            }
+            p_escritor.WriteStartObject();
+            p_escritor.WritePropertyName("$schema");
+            p_escritor.WriteStringValue("https://json-schema.org/draft/2020-12/schema");
+            Escribe(p_escritor, p_valor, p_opciones, false);
+            p_escritor.WriteEndObject();
+        }
+    }
+}
