@@ -142,7 +142,7 @@ public class ConversorDynamic:JsonConverter<dynamic>{
         };
         switch(p_valor){
             case Enum entiidad:
-                ((dynamic)p_opciones.GetConverter(typeof(Enum))).Write(p_escritor,entiidad,p_opciones);
+                ((dynamic)p_opciones.GetConverter(entiidad.GetType())).Write(p_escritor,(dynamic)entiidad,p_opciones);
                 break;
             case bool booleano:
                 ((dynamic)p_opciones.GetConverter(typeof(bool))).Write(p_escritor,booleano,p_opciones);

@@ -1,7 +1,5 @@
 using Macross.Json.Extensions;
 using Microsoft.VisualBasic;
-using Dalrazo.Modelos.Aplicacion;
-using Dalrazo.Modelos.Consultas;
 using Dalrazo.Utilidades;
 using System.Text. Json;
 using System.Text.Json.Nodes;
@@ -66,8 +64,8 @@ namespace Dalrazo.Jsons.Conversores
                                                                                                                  IDictionary<(string, TDiscriminadores)[], System.Type> p_tiposPorValor,
                                                                                                                  System.Type p_tipoPredeterminado = null)
         {
-            // Keys of p_tiposPorValor are arrays, so lookups in the converter match by reference
-            // unless the dictionary was built with a comparer that compares contents.
+            // Keys of p_tiposPorValor are compared by content: the (name, value) pairs found, in the
+            // same order.
             return new ConversorVariosDiscriminadores<T, TDiscriminadores>( p_discriminador1, p_discriminador2, p_tiposPorValor, p_tipoPredeterminado );
         }
 

@@ -73,7 +73,7 @@ namespace Dalrazo.Jsons.Conversores
         /// <inheritdoc />
         public override void Write(Utf8JsonWriter writer, T value, JsonSerializerOptions options)
         {
-            throw new NotImplementedException();
+            JsonSerializer.Serialize(writer, value, value.GetType(), options);
         }
     }
 }

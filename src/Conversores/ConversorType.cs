@@ -64,7 +64,7 @@ namespace Dalrazo.Jsons.Conversores
                 }
                 // Minimum and maximum follow the same type order as the integer check above, so
                 // each type pairs its own bounds, e.g. sbyte gives -128..127.
-                p_escritor.WritePropertyName("minimun");
+                p_escritor.WritePropertyName("minimum");
                 if(p_tipo.IsAssignableTo(typeof(byte)))
                 {
                     p_escritor.WriteNumberValue(0);
@@ -109,7 +109,7 @@ namespace Dalrazo.Jsons.Conversores
                 {
                     p_escritor.WriteNumberValue(decimal.MinValue);
                 }
-                p_escritor.WritePropertyName("maximun");
+                p_escritor.WritePropertyName("maximum");
                 if(p_tipo.IsAssignableTo(typeof(byte)))
                 {
                     p_escritor.WriteNumberValue(255);
@@ -302,10 +302,10 @@ namespace Dalrazo.Jsons.Conversores
                 {
                     valorMaximo += sumaValoresExceptoMaximo;
                 }
-                p_escritor.WritePropertyName("minimun");
+                p_escritor.WritePropertyName("minimum");
                 // Flag sums start at 0; negative underlying values are not represented.
                 p_escritor.WriteNumberValue(0);
-                p_escritor.WritePropertyName("maximun");
+                p_escritor.WritePropertyName("maximum");
                 p_escritor.WriteNumberValue(valorMaximo);
                 p_escritor.WritePropertyName("description");
                 // The description lists every member as "number: name" so a reader can decompose a

@@ -77,10 +77,10 @@ namespace Dalrazo.Jsons.Conversores
                                                                             return (v_nombrePropiedad, v_valorDiscriminador);
                                                                         } )
                                                                 .ToArray();
-                // v_discriminadores is a new array each call. A dictionary with the default
-                // comparer compares arrays by reference, so this lookup matches only if the
-                // dictionary has a content comparer.
-                if ( this.tiposPorValor.TryGetValue( v_discriminadores, out var v_tipoEspecifico ) )
+                // The entry whose key holds the same (name, value) pairs, in the same order, as
+                // those found.
+                Type v_tipoEspecifico = this.tiposPorValor.FirstOrDefault( p_tipoPorValor => p_tipoPorValor.Key.SequenceEqual( v_discriminadores ) ).Value;
+                if ( v_tipoEspecifico != null )
                 {
                     return (T)JsonSerializer.Deserialize(ref reader, v_tipoEspecifico, options);
                 }
@@ -99,7 +99,7 @@ namespace Dalrazo.Jsons.Conversores
         /// <inheritdoc />
         public override void Write(Utf8JsonWriter writer, T value, JsonSerializerOptions options)
         {
-            throw new NotImplementedException();
+            JsonSerializer.Serialize(writer, value, value.GetType(), options);
         }
     }
 }

@@ -244,7 +244,12 @@ namespace Dalrazo.Jsons.Modelos
         public static object InsertaValor(object p_modelo, string p_ruta, object p_valor)
         {
             var v_ruta = new RutaJson(p_ruta);
-            return v_ruta.ActualizaValor(p_modelo, p_valor, DameActualizadorQueInserteValor);
+            // Only the last segment inserts; the segments before it update in place the element
+            // they pass through.
+            var v_segmentosPendientes = v_ruta.Segmentos.Length;
+            return v_ruta.ActualizaValor(p_modelo, p_valor, (p_objeto, p_segmento, p_enlace) => --v_segmentosPendientes == 0
+                ? DameActualizadorQueInserteValor(p_objeto, p_segmento, p_enlace)
+                : DameActualizador(p_objeto, p_segmento, p_enlace));
         }
 
         public bool Equals(RutaJson p_otra) => string.Equals(ruta,
@@ -375,19 +380,8 @@ namespace Dalrazo.Jsons.Modelos
             object[] v_array)
         {
             var v_tipo = p_objeto.GetType();
-            // When the index already exists, the value at it is replaced, not shifted. Only an
-            // index at or past the end goes to insertion.
-            if (p_indice < v_array.Length)
-            {
-                object? v_valor = v_array[p_indice];
-                return (p_valor => p_enlace(ClonaYActualiza(v_array,
-                    v_tipo,
-                    p_indice,
-                    p_valor)), v_valor);
-            }
-
-            // The value reported for a slot that does not exist yet is null, so a further segment
-            // below it cannot be followed.
+            // The value is inserted at the index and the rest move one position to the right. It
+            // is the last segment, so no value is reported for a further one.
             return (p_valor => p_enlace(ClonaEInserta(v_array,
                 v_tipo,
                 p_indice,

@@ -132,8 +132,8 @@ namespace Dalrazo.Jsons.Modelos
 			
 			if (v_indiceActual == v_indice.Length)
 			{
-				// A string made only of digits keeps a default reference path.
-				return new RutaJsonRelativa(v_pasos, default(RutaJson));
+				// A string made only of digits keeps the empty reference path.
+				return new RutaJsonRelativa(v_pasos, RutaJson.Vacia);
 			}
 			var v_ruta = new RutaJson(v_indice[v_indiceActual..].ToString());
 			return new RutaJsonRelativa(v_pasos, v_ruta);
