@@ -8,6 +8,8 @@ namespace Dalrazo.Jsons.Modelos
 	/// </summary>
 	/// <remarks>
 	/// https://datatracker.ietf.org/doc/html/rfc6902
+	/// The serialized names are the lowercase [EnumMember] values, which are the JSON Patch
+	/// operation names, not the C# member names.
 	/// </remarks>
 	[JsonConverter(typeof(JsonStringEnumMemberConverter))]
 	public enum TipoDeOperacion
