@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
@@ -29,9 +30,8 @@ namespace Dalrazo.Jsons.Conversores
 		/// <param name="options">Opciones de serialización</param>
 		public override void Write(Utf8JsonWriter writer, DateTime date, JsonSerializerOptions options)
 		{
-			// Formats with the current culture, so the separators in the output can change with
-			// the thread's culture settings.
-			writer.WriteStringValue(date.ToString(Format));
+			// Formats with the invariant culture, so the output follows the format on every machine.
+			writer.WriteStringValue(date.ToString(Format, CultureInfo.InvariantCulture));
 		}
 
 		/// <summary>
@@ -42,8 +42,13 @@ namespace Dalrazo.Jsons.Conversores
 		/// <param name="options">Opciones de deserialización</param>
 		public override DateTime Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
 		{
-			// Parses freely with the current culture instead of the stored format, so text that
-			// Write produced in another culture may be read differently.
+			// Parses with the stored format and the invariant culture, the same that Write uses;
+			// other text, such as a date with a time for ConversorDate, is parsed freely with the
+			// current culture.
+			if (DateTime.TryParseExact(reader.GetString(), Format, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime v_fecha))
+			{
+				return v_fecha;
+			}
 			return DateTime.Parse(reader.GetString());
 		}
 	}

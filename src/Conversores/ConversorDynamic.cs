@@ -133,10 +133,9 @@ public class ConversorDynamic:JsonConverter<dynamic>{
             return;
         };
         JsonConverter converter=p_opciones.GetConverter(p_valor.GetType());
-        Type converterType=converter.GetType();
-        // Excluding this converter keeps a value that resolves back to it from re-entering Write
-        // endlessly.
-        if(converter != this && converterType.IsGenericType && converterType.GetGenericTypeDefinition() == typeof(JsonConverter<>)){
+        // A converter registered in the options for the value's type writes it. Excluding this
+        // converter keeps a value that resolves back to it from re-entering Write endlessly.
+        if(converter != this && p_opciones.Converters.Any(p_conversor => p_conversor.CanConvert(p_valor.GetType()))){
             ((dynamic)converter).Write(p_escritor,p_valor,p_opciones);
             return;
         };
@@ -232,9 +231,9 @@ public class ConversorDynamic:JsonConverter<dynamic>{
             default:
                 p_escritor.WriteStartObject();
                 Type tipoValor=p_valor.GetType();
-                // Writes every public property and then every public field, each passed back
-                // through Write.
-                foreach (var p in tipoValor.GetProperties().Select(p => new {Nombre=p.Name,Valor=p.GetValue(p_valor)}).Concat(tipoValor.GetFields().Select(p => new {Nombre=p.Name,Valor=p.GetValue(p_valor)}))){
+                // Writes every public instance property and then every public instance field, each
+                // passed back through Write.
+                foreach (var p in tipoValor.GetProperties(BindingFlags.Public | BindingFlags.Instance).Select(p => new {Nombre=p.Name,Valor=p.GetValue(p_valor)}).Concat(tipoValor.GetFields(BindingFlags.Public | BindingFlags.Instance).Select(p => new {Nombre=p.Name,Valor=p.GetValue(p_valor)}))){
                     p_escritor.WritePropertyName(p.Nombre);
                     Write(p_escritor,p.Valor,p_opciones);
                 };

@@ -43,8 +43,8 @@ namespace Dalrazo.Jsons.Conversores
                 {
                     // Presence alone decides the match. A property holding null or a default value
                     // still counts, even though the summary asks for a value different from the
-                    // default. SingleOrDefault throws on two names that differ only in case.
-                    JsonElement v_propiedadDiscriminadora = v_objetoJson.EnumerateObject().SingleOrDefault( p => p.Name.Equals( v_tipoPorValor.Key, StringComparison.OrdinalIgnoreCase ) ).Value;
+                    // default. Names are compared ignoring case, and the first one found counts.
+                    JsonElement v_propiedadDiscriminadora = v_objetoJson.EnumerateObject().FirstOrDefault( p => p.Name.Equals( v_tipoPorValor.Key, StringComparison.OrdinalIgnoreCase ) ).Value;
                     if ( v_propiedadDiscriminadora.ValueKind != JsonValueKind.Undefined )
                     {
                         v_tipoTemporal = v_tipoPorValor.Value;

@@ -45,7 +45,7 @@ namespace Dalrazo.Jsons.Conversores
                     {
                         // Each check enumerates every property again, so the cost grows with the
                         // number of properties times the number of names checked.
-                        var v_propiedadDiscriminadora = v_objetoJson.EnumerateObject().SingleOrDefault( p => p.Name.Equals( v_Nombrepropiedad, StringComparison.OrdinalIgnoreCase ) ).Value;
+                        var v_propiedadDiscriminadora = v_objetoJson.EnumerateObject().FirstOrDefault( p => p.Name.Equals( v_Nombrepropiedad, StringComparison.OrdinalIgnoreCase ) ).Value;
                         if ( v_propiedadDiscriminadora.ValueKind == JsonValueKind.Undefined )
                         {
                             v_coninuar = false;

@@ -20,9 +20,10 @@ namespace Dalrazo.Jsons.Conversores
 
         /// <summary>
         /// p_requerido only affects reference types here: when false, the schema is wrapped in a
-        /// oneOf with "null". Value types and Nullable&lt;T&gt; ignore it.
+        /// oneOf with "null". Value types and Nullable&lt;T&gt; ignore it. p_tiposEnCurso holds the
+        /// classes whose properties are being written.
         /// </summary>
-        private void Escribe(Utf8JsonWriter p_escritor, Type p_tipo, JsonSerializerOptions p_opciones, bool p_requerido)
+        private void Escribe(Utf8JsonWriter p_escritor, Type p_tipo, JsonSerializerOptions p_opciones, bool p_requerido, HashSet<Type> p_tiposEnCurso)
         {
             // Enums are checked first because they are also value types and would otherwise fall
             // into the numeric branch.
@@ -44,7 +45,9 @@ namespace Dalrazo.Jsons.Conversores
                 p_escritor.WritePropertyName("type");
                 p_escritor.WriteStringValue("boolean");
             }
-            else if(p_tipo.IsValueType && Nullable.GetUnderlyingType(p_tipo) == null)
+            // Only the numeric types from sbyte to decimal have a type and bounds here; other
+            // structs, such as Guid or char, get an empty schema below.
+            else if(p_tipo.IsValueType && Nullable.GetUnderlyingType(p_tipo) == null && Type.GetTypeCode(p_tipo) is >= TypeCode.SByte and <= TypeCode.Decimal)
             {
                 p_escritor.WritePropertyName("type");
                 if(p_tipo.IsAssignableTo(typeof(byte))
@@ -168,7 +171,7 @@ namespace Dalrazo.Jsons.Conversores
                     Type? tipoInterno = Nullable.GetUnderlyingType(p_tipo);
                     // The inner value type is passed as required so it is not wrapped in a second
                     // oneOf.
-                    Escribe(p_escritor, tipoInterno!, p_opciones, true);
+                    Escribe(p_escritor, tipoInterno!, p_opciones, true, p_tiposEnCurso);
                     p_escritor.WriteEndObject();
                     p_escritor.WriteStartObject();
                     p_escritor.WritePropertyName("type");
@@ -179,12 +182,12 @@ namespace Dalrazo.Jsons.Conversores
                 }
                 // Optional reference types recurse with required=true so the inner call emits the
                 // real schema and this wrapper is not repeated endlessly.
-                if(!p_requerido)
+                if(!p_requerido && !p_tipo.IsValueType)
                 {
                     p_escritor.WritePropertyName("oneOf");
                     p_escritor.WriteStartArray();
                     p_escritor.WriteStartObject();
-                    Escribe(p_escritor, p_tipo, p_opciones, true);
+                    Escribe(p_escritor, p_tipo, p_opciones, true, p_tiposEnCurso);
                     p_escritor.WriteEndObject();
                     p_escritor.WriteStartObject();
                     p_escritor.WritePropertyName("type");
@@ -204,7 +207,7 @@ namespace Dalrazo.Jsons.Conversores
                     Type? tipoInterno = p_tipo.GetElementType();
                     // Element types are passed as not required, so reference-type items also
                     // accept null.
-                    Escribe(p_escritor, tipoInterno!, p_opciones, false);
+                    Escribe(p_escritor, tipoInterno!, p_opciones, false, p_tiposEnCurso);
                     p_escritor.WriteEndObject();
                     return;
                 }
@@ -217,16 +220,16 @@ namespace Dalrazo.Jsons.Conversores
                     return;
                 }
                 if(p_tipo.IsGenericType
-                   && p_tipo.GetInterfaces().Any(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>)))
+                   && p_tipo.GetInterfaces().Append(p_tipo).Any(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>)))
                 {
                     p_escritor.WritePropertyName("type");
                     p_escritor.WriteStringValue("array");
                     p_escritor.WritePropertyName("items");
                     p_escritor.WriteStartObject();
-                    // The first IEnumerable<> interface decides the item type; for a dictionary
-                    // this is KeyValuePair<K,V>, described as an object.
-                    Type? tipoInterno = p_tipo.GetInterfaces().First(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>)).GetGenericArguments()[0];
-                    Escribe(p_escritor, tipoInterno, p_opciones, false);
+                    // The first IEnumerable<> interface, or the type itself when it is IEnumerable<>,
+                    // decides the item type; for a dictionary this is KeyValuePair<K,V>.
+                    Type? tipoInterno = p_tipo.GetInterfaces().Append(p_tipo).First(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>)).GetGenericArguments()[0];
+                    Escribe(p_escritor, tipoInterno, p_opciones, false, p_tiposEnCurso);
                     p_escritor.WriteEndObject();
                     return;
                 }
@@ -235,15 +238,21 @@ namespace Dalrazo.Jsons.Conversores
                     p_escritor.WritePropertyName("type");
                     // Public instance properties and fields are both included; a member is
                     // required only when it carries [Required].
-                    var propiedades = p_tipo.GetProperties().Select(p => new { Nombre = p.Name, Tipo = p.PropertyType, Requerido = p.GetCustomAttributes<RequiredAttribute>().Any() }).Concat(p_tipo.GetFields().Select(p => new { Nombre = p.Name, Tipo = p.FieldType, Requerido = p.GetCustomAttributes<RequiredAttribute>().Any() }));
+                    var propiedades = p_tipo.GetProperties(BindingFlags.Public | BindingFlags.Instance).Select(p => new { Nombre = p.Name, Tipo = p.PropertyType, Requerido = p.GetCustomAttributes<RequiredAttribute>().Any() }).Concat(p_tipo.GetFields(BindingFlags.Public | BindingFlags.Instance).Select(p => new { Nombre = p.Name, Tipo = p.FieldType, Requerido = p.GetCustomAttributes<RequiredAttribute>().Any() }));
                     p_escritor.WriteStringValue("object");
+                    // A class met again inside its own properties, such as a tree node, is
+                    // described only as an object, so the schema ends.
+                    if(!p_tiposEnCurso.Add(p_tipo))
+                    {
+                        return;
+                    }
                     p_escritor.WritePropertyName("properties");
                     p_escritor.WriteStartObject();
                     foreach(var pl in propiedades)
                     {
                         p_escritor.WritePropertyName(pl.Nombre);
                         p_escritor.WriteStartObject();
-                        Escribe(p_escritor, pl.Tipo, p_opciones, pl.Requerido);
+                        Escribe(p_escritor, pl.Tipo, p_opciones, pl.Requerido, p_tiposEnCurso);
                         p_escritor.WriteEndObject();
                     }
                     p_escritor.WriteEndObject();
@@ -257,6 +266,7 @@ namespace Dalrazo.Jsons.Conversores
                         p_escritor.WriteStringValue(_.Nombre);
                     }
                     p_escritor.WriteEndArray();
+                    p_tiposEnCurso.Remove(p_tipo);
                 }
             }
         }
@@ -293,15 +303,9 @@ namespace Dalrazo.Jsons.Conversores
             IEnumerable<decimal> valoresEnumDecimal = valoresEnum.Select(v => Convert.ToDecimal(v));
             if(p_tipo.GetCustomAttributes<FlagsAttribute>().Any())
             {
-                decimal valorMaximo = valoresEnumDecimal.Max();
-                // The maximum is the largest value plus all other distinct values. For flags 1,2,4
-                // that is 4 > 3, giving 7. If a combined member like All=7 exists, 7 > 7 is false
-                // and 7 is kept.
-                decimal sumaValoresExceptoMaximo = valoresEnumDecimal.Where(v => v != valorMaximo).Sum();
-                if(valorMaximo > sumaValoresExceptoMaximo)
-                {
-                    valorMaximo += sumaValoresExceptoMaximo;
-                }
+                // The maximum combines every positive value bit by bit: flags 1,2,4 give 7, and so
+                // do 1,2,3,4.
+                decimal valorMaximo = valoresEnumDecimal.Where(v => v > 0).Aggregate(0UL, (p_maximo, v) => p_maximo | (ulong)v);
                 p_escritor.WritePropertyName("minimum");
                 // Flag sums start at 0; negative underlying values are not represented.
                 p_escritor.WriteNumberValue(0);
@@ -348,7 +352,7 @@ namespace Dalrazo.Jsons.Conversores
             p_escritor.WriteStartObject();
             p_escritor.WritePropertyName("$schema");
             p_escritor.WriteStringValue("https://json-schema.org/draft/2020-12/schema");
-            Escribe(p_escritor, p_valor, p_opciones, false);
+            Escribe(p_escritor, p_valor, p_opciones, false, new HashSet<Type>());
             p_escritor.WriteEndObject();
         }
     }

@@ -24,6 +24,7 @@ namespace Dalrazo.Jsons.Modelos
 
         public RutaJson(string p_ruta)
         {
+            p_ruta ??= "";
             if (!string.IsNullOrEmpty(p_ruta) && !p_ruta.StartsWith('/'))
             {
                 throw new ArgumentNullException(nameof(p_ruta), "Una ruta debe ser vacía o empezar por /");
@@ -268,10 +269,10 @@ namespace Dalrazo.Jsons.Modelos
         }
 
         /// <summary>
-        /// Lower-casing keeps paths that differ only in case on the same hash, matching the
-        /// case-insensitive Equals.
+        /// The ordinal case-insensitive hash keeps paths that differ only in case on the same hash,
+        /// matching the case-insensitive Equals.
         /// </summary>
-        public override int GetHashCode() => ruta.ToLower().GetHashCode();
+        public override int GetHashCode() => StringComparer.OrdinalIgnoreCase.GetHashCode(ruta);
 
         public static bool operator ==(RutaJson p_primera, RutaJson p_segunda) => p_primera.Equals(p_segunda);
 

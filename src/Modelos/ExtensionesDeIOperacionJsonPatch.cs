@@ -32,9 +32,11 @@ namespace Dalrazo.Jsons.Modelos
 						// comparing, so a value of a different runtime type can still match.
 						var v_valorEsperado = CreaValor(v_rutaDeTest, v_nuevoModelo, v_operacion.Value, p_opciones);
 						// The check fails when only the current value is null; a null current
-						// value with a null expected value passes.
+						// value with a null expected value passes. Values that Equals tells apart,
+						// such as two instances of a class, still match when they write the same JSON.
 						if (v_valorActual == null && v_valorEsperado != null
-							|| v_valorActual != null && !v_valorActual.Equals(v_valorEsperado))
+							|| v_valorActual != null && !v_valorActual.Equals(v_valorEsperado)
+								&& JsonSerializer.Serialize(v_valorActual, p_opciones) != JsonSerializer.Serialize(v_valorEsperado, p_opciones))
 						{
 							throw new System.ArgumentException($"El valor actual de '{v_operacion.Path}' no es el esperado para la operación patch");
 						}

@@ -117,7 +117,16 @@ namespace Dalrazo.Jsons.Modelos
 			// (member plus "/") is kept unchanged.
 			if (p_operacion.Path == p_miembro)
 			{
-				// Reads the public properties of the runtime value; a null Value here throws.
+				// A null Value, as in Remove, is reported on the member itself. An object read from
+				// JSON gives its entries; any other value gives the public properties of its type.
+				if (p_operacion.Value == null)
+				{
+					return new[] { p_operacion };
+				}
+				if ((object)p_operacion.Value is IDictionary<string, object?> v_entradas)
+				{
+					return v_entradas.Select(p_entrada => new JsonPatchOperacion(p_operacion.Op, $"{p_miembro}/{p_entrada.Key}", p_entrada.Value, null));
+				}
 				return ((object)p_operacion.Value!).GetType().GetProperties().Select(p_propiedad =>
 				{
 					return new JsonPatchOperacion(p_operacion.Op, $"{p_miembro}/{p_propiedad.Name}", p_propiedad.GetValue(p_operacion.Value), null);
@@ -138,8 +147,8 @@ namespace Dalrazo.Jsons.Modelos
 			var v_extraccion = p_operaciones.Extrae<dynamic?>(p_miembro);
 
 			// Removes the member prefix and its "/" from the child path; for example, "/a" and
-			// "/a/b" give "b".
-			yield return (p_miembro, p_miembro.Substring(p_miembroBuscado.Length + 1), v_extraccion.SePuedeActualizar, v_extraccion.ValorPrevio, v_extraccion.ValorActual);
+			// "/a/b" give "b", and "/a" and "/a" give "".
+			yield return (p_miembro, p_miembro.Substring(Math.Min(p_miembroBuscado.Length + 1, p_miembro.Length)), v_extraccion.SePuedeActualizar, v_extraccion.ValorPrevio, v_extraccion.ValorActual);
 		}
 	}
 }

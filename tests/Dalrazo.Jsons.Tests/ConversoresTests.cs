@@ -45,7 +45,7 @@ namespace Dalrazo.Jsons.Tests
 		[Fact]
 		public void ConversorDynamicEscribeObjetosListasDiccionariosEnumeradosYSecretos()
 		{
-			var v_opciones = Opciones(new ConversorDynamic(), new ConversorSecreto());
+			var v_opciones = Opciones(new ConversorDynamic(), new ConversorSecreto(), new System.Text.Json.Serialization.JsonMicrosoftDateTimeOffsetConverter());
 			dynamic v_valor = new
 			{
 				n = 1,
@@ -53,10 +53,12 @@ namespace Dalrazo.Jsons.Tests
 				d = new Dictionary<string, object> { ["k"] = true },
 				op = TipoDeOperacion.Move,
 				e = Permisos.Escribir,
-				s = (Secreto)"clave"
+				s = (Secreto)"clave",
+				t = new DateTimeOffset(2024, 1, 31, 8, 5, 0, TimeSpan.Zero),
+				c = new Direccion { Calle = "Sol", Numero = 2 }
 			};
 
-			Assert.Equal("""{"n":1,"l":["x",2.5],"d":{"k":true},"op":"move","e":2,"s":"**********"}""", JsonSerializer.Serialize<dynamic>(v_valor, v_opciones));
+			Assert.Equal("""{"n":1,"l":["x",2.5],"d":{"k":true},"op":"move","e":2,"s":"**********","t":"\/Date(1706688300000+0000)\/","c":{"Calle":"Sol","Numero":2}}""", JsonSerializer.Serialize<dynamic>(v_valor, v_opciones));
 		}
 
 		[Fact]
@@ -76,6 +78,7 @@ namespace Dalrazo.Jsons.Tests
 			Assert.Equal("\"2024-01-31\"", JsonSerializer.Serialize(v_fecha, Opciones(new ConversorDate())));
 			Assert.Equal(v_fecha.Date, JsonSerializer.Deserialize<DateTime>("\"2024-01-31T08:05:00\"", Opciones(new ConversorDate())));
 			Assert.Equal("\"20240131 0805\"", JsonSerializer.Serialize(v_fecha, Opciones(new ConversorDateTime("yyyyMMdd HHmm"))));
+			Assert.Equal(new DateTime(2024, 1, 5), JsonSerializer.Deserialize<DateTime>("\"05/01/2024\"", Opciones(new ConversorDateTime("dd/MM/yyyy"))));
 		}
 
 		[Fact]
@@ -95,6 +98,10 @@ namespace Dalrazo.Jsons.Tests
 			Assert.Equal("null", v_numeros[1].GetProperty("type").GetString());
 			var v_edad = v_propiedades.GetProperty("Edad").GetProperty("oneOf");
 			Assert.Equal(("integer", "null"), (v_edad[0].GetProperty("type").GetString(), v_edad[1].GetProperty("type").GetString()));
+			Assert.Equal("{}", v_propiedades.GetProperty("Codigo").GetRawText());
+			Assert.Equal("integer", v_propiedades.GetProperty("Pesos").GetProperty("oneOf")[0].GetProperty("items").GetProperty("type").GetString());
+			Assert.Equal("""{"type":"object"}""", v_propiedades.GetProperty("Hijas").GetProperty("oneOf")[0].GetProperty("items").GetProperty("oneOf")[0].GetRawText());
+			Assert.False(v_propiedades.TryGetProperty("Vacia", out _));
 		}
 
 		[Fact]

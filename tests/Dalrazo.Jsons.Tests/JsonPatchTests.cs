@@ -47,6 +47,7 @@ namespace Dalrazo.Jsons.Tests
 			var v_original = DameCliente();
 			var v_operaciones = Lee("""
 				[{"op":"test","path":"/nombre","value":"Ana"},
+				 {"op":"test","path":"/direccion","value":{"calle":"Mayor","numero":1}},
 				 {"op":"replace","path":"/nombre","value":"Eva"},
 				 {"op":"add","path":"/etiquetas/2","value":"tres"},
 				 {"op":"copy","from":"/etiquetas/0","path":"/alias"},
@@ -99,6 +100,11 @@ namespace Dalrazo.Jsons.Tests
 			Assert.Equal(2, v_objeto.Length);
 			Assert.Equal(("/Direccion/Calle", "Calle", true, "Sol"), (v_objeto[0].MiembroPadre, v_objeto[0].MiembroBuscado, v_objeto[0].SePuedeActualizar, (string)v_objeto[0].ValorActual));
 			Assert.Equal(("Numero", 2), (v_objeto[1].MiembroBuscado, (int)v_objeto[1].ValorActual));
+
+			var v_leido = Lee("""[{"op":"replace","path":"/direccion","value":{"calle":"Sol"}}]""").ExtraeObjeto("/direccion");
+			Assert.Equal(("/direccion/calle", "calle", true, "Sol"), (v_leido[0].MiembroPadre, v_leido[0].MiembroBuscado, v_leido[0].SePuedeActualizar, (string)v_leido[0].ValorActual));
+			var v_eliminado = new[] { JsonPatchOperacion.Remove("/Direccion") }.ExtraeObjeto("/Direccion");
+			Assert.Equal(("/Direccion", "", false), (v_eliminado.Single().MiembroPadre, v_eliminado.Single().MiembroBuscado, v_eliminado.Single().SePuedeActualizar));
 
 			var v_testTrasReplace = new[] { JsonPatchOperacion.Replace("/Nombre", "Eva"), JsonPatchOperacion.Test("/Nombre", "Eva") };
 			Assert.Throws<NotSupportedException>(() => v_testTrasReplace.Extrae<string>("/Nombre"));

@@ -8,6 +8,7 @@ namespace Dalrazo.Jsons.Tests
 	{
 		public string Calle { get; set; }
 		public int Numero { get; set; }
+		public static readonly Direccion Ninguna = new();
 	}
 
 	public class Cliente
@@ -66,5 +67,9 @@ namespace Dalrazo.Jsons.Tests
 		public string Nombre { get; set; }
 		public int[] Numeros { get; set; }
 		public int? Edad { get; set; }
+		public Guid Codigo { get; set; }
+		public IEnumerable<int> Pesos { get; set; }
+		public Ficha[] Hijas { get; set; }
+		public static readonly Ficha Vacia = new();
 	}
 }
