@@ -47,7 +47,7 @@ namespace Dalrazo.Jsons.Conversores
             }
             // Only the numeric types from sbyte to decimal have a type and bounds here; other
             // structs, such as Guid or char, get an empty schema below.
-            else if(p_tipo.IsValueType && Nullable.GetUnderlyingType(p_tipo) == null && Type.GetTypeCode(p_tipo) is >= TypeCode.SByte and <= TypeCode.Decimal)
+            else if(Type.GetTypeCode(p_tipo) is >= TypeCode.SByte and <= TypeCode.Decimal)
             {
                 p_escritor.WritePropertyName("type");
                 if(p_tipo.IsAssignableTo(typeof(byte))
