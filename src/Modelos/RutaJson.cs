@@ -33,34 +33,34 @@ namespace Dalrazo.Jsons.Modelos
             ruta = p_ruta;
             if (p_ruta.StartsWith('/'))
             {
-                var v_posicionDistintos = new List<(int, int)>();
-                var p = 1;
-                var i = p_ruta.IndexOf('/', p);
-                while (i >= p)
+                var v_posicionesDeSegmentos = new List<(int, int)>();
+                var v_inicio = 1;
+                var v_barra = p_ruta.IndexOf('/', v_inicio);
+                while (v_barra >= v_inicio)
                 {
-                    v_posicionDistintos.Add((p, i - 1));
-                    p = i + 1;
-                    i = p_ruta.IndexOf('/', i + 1);
+                    v_posicionesDeSegmentos.Add((v_inicio, v_barra - 1));
+                    v_inicio = v_barra + 1;
+                    v_barra = p_ruta.IndexOf('/', v_barra + 1);
                 }
 
-                if (i == -1)
+                if (v_barra == -1)
                 {
-                    v_posicionDistintos.Add((p, p_ruta.Length - 1));
+                    v_posicionesDeSegmentos.Add((v_inicio, p_ruta.Length - 1));
                 }
 
                 // Each piece between slashes becomes a segment, and pieces that int.TryParse
                 // accepts become int indices while the rest stay property-name strings. For
                 // example, "/a/3/b" gives ["a", 3, "b"]. A trailing slash adds an empty-string
                 // segment.
-                Segmentos = v_posicionDistintos.Select(p_segmento => p_ruta.Substring(p_segmento.Item1, p_segmento.Item2 - p_segmento.Item1 + 1))
+                Segmentos = v_posicionesDeSegmentos.Select(p_segmento => p_ruta.Substring(p_segmento.Item1, p_segmento.Item2 - p_segmento.Item1 + 1))
                  .Select(p_segmento =>
                   {
-                      if (!int.TryParse(p_segmento, out var p))
+                      if (!int.TryParse(p_segmento, out var v_indice))
                       {
                           return (object)p_segmento;
                       }
 
-                      return p;
+                      return v_indice;
                   })
                  .ToArray();
 
@@ -88,7 +88,7 @@ namespace Dalrazo.Jsons.Modelos
         public Type DameTipo(object p_modelo)
         {
             object? v_resultado = p_modelo;
-            var tipo = v_resultado.GetType();
+            var v_tipo = v_resultado.GetType();
             foreach (var v_segmento in Segmentos)
             {
                 // Once a value is null, the remaining segments are not checked and the last known
@@ -107,7 +107,7 @@ namespace Dalrazo.Jsons.Modelos
                         // The declared element type is recorded before the bounds check. An index
                         // past the end still yields the element type, and the loop then stops
                         // because the value becomes null.
-                        tipo = v_array.GetType().GetElementType();
+                        v_tipo = v_array.GetType().GetElementType();
                         if (v_indice < v_array.Length)
                         {
                             v_resultado = v_array[v_indice];
@@ -129,14 +129,14 @@ namespace Dalrazo.Jsons.Modelos
                         // The lookup uses the declared type from the previous step, not the
                         // runtime type. A property that exists only on a derived runtime type is
                         // not found here.
-                        var v_propiedad = tipo.GetProperty(v_nombreDePropiedad, BindingFlags.Instance | BindingFlags.Public | BindingFlags.IgnoreCase);
+                        var v_propiedad = v_tipo.GetProperty(v_nombreDePropiedad, BindingFlags.Instance | BindingFlags.Public | BindingFlags.IgnoreCase);
                         if (v_propiedad == null)
                         {
                             throw new InvalidOperationException($"{v_segmento} no es un nombre de propiedad válido");
                         }
 
                         v_resultado = v_propiedad.GetValue(v_resultado);
-                        tipo = v_propiedad.PropertyType;
+                        v_tipo = v_propiedad.PropertyType;
                     }
                     else
                     {
@@ -145,7 +145,7 @@ namespace Dalrazo.Jsons.Modelos
                 }
             }
 
-            return tipo;
+            return v_tipo;
         }
 
         public object DameValor(object p_modelo)
@@ -220,8 +220,8 @@ namespace Dalrazo.Jsons.Modelos
                  .Aggregate(v_activador,
                       (p_activador, p_segmento) =>
                       {
-                          var (p_acumulat, v_valor) = p_activador;
-                          return p_dameActualizador(v_valor, p_segmento, p_acumulat);
+                          var (v_constructor, v_valor) = p_activador;
+                          return p_dameActualizador(v_valor, p_segmento, v_constructor);
                       })
                  .Item1(p_nuevoValor);
             }
@@ -313,15 +313,15 @@ namespace Dalrazo.Jsons.Modelos
 
         // Idem anterior, pero trabajando ya con el elemento de array dado
         private static (Func<object?, object>, object?) DameActualizadorParaElementoDeArray(object p_objeto,
-            int v_indice,
+            int p_indice,
             Func<object?, object> p_enlace,
-            object[] v_array)
+            object[] p_array)
         {
             var v_tipo = p_objeto.GetType();
-            object? v_valor = v_array[v_indice];
-            return (p_valor => p_enlace(ClonaYActualiza(v_array,
+            object? v_valor = p_array[p_indice];
+            return (p_valor => p_enlace(ClonaYActualiza(p_array,
                 v_tipo,
-                v_indice,
+                p_indice,
                 p_valor)), v_valor);
         }
 
@@ -354,20 +354,20 @@ namespace Dalrazo.Jsons.Modelos
         //(en el primer elemento de la tupla, para componer al enlazar con p_enlace)
         private static (Func<object?, object>, object?) DameActualizadorQueInserteValor(object? p_objeto, object p_segmento, Func<object?, object> p_enlace)
         {
-            if (p_segmento is int p_indice)
+            if (p_segmento is int v_indice)
             {
                 return p_objeto is object[] v_array
                     ? DameActualizadorParaElementoDeArrayQueInserteValor(p_objeto,
-                        p_indice,
+                        v_indice,
                         p_enlace,
                         v_array)
-                    : throw new ArgumentException($"{p_indice} es un indice pero {nameof(p_objeto)} no es un array", nameof(p_objeto));
+                    : throw new ArgumentException($"{v_indice} es un indice pero {nameof(p_objeto)} no es un array", nameof(p_objeto));
             }
 
-            if (p_segmento is string p_nombreDePropiedad)
+            if (p_segmento is string v_nombreDePropiedad)
             {
                 return DameActualizadorParaPropiedad(p_objeto,
-                    p_nombreDePropiedad,
+                    v_nombreDePropiedad,
                     p_enlace);
             }
 
@@ -378,12 +378,12 @@ namespace Dalrazo.Jsons.Modelos
         private static (Func<object?, object>, object?) DameActualizadorParaElementoDeArrayQueInserteValor(object p_objeto,
             int p_indice,
             Func<object?, object> p_enlace,
-            object[] v_array)
+            object[] p_array)
         {
             var v_tipo = p_objeto.GetType();
             // The value is inserted at the index and the rest move one position to the right. It
             // is the last segment, so no value is reported for a further one.
-            return (p_valor => p_enlace(ClonaEInserta(v_array,
+            return (p_valor => p_enlace(ClonaEInserta(p_array,
                 v_tipo,
                 p_indice,
                 p_valor)), null);

@@ -112,15 +112,15 @@ namespace Dalrazo.Jsons.Modelos
 				throw new ArgumentNullException("p_rutaRelativa");
 			}
 
-			var v_indice = p_rutaRelativa.AsSpan();
+			var v_texto = p_rutaRelativa.AsSpan();
 			int v_indiceActual = 0;
 			int v_pasos = 0;
 			// Reads the leading decimal digits as the step count; for example, "2/x" gives 2 steps
 			// and the path "/x".
-			while (v_indiceActual < v_indice.Length && Char.IsDigit(v_indice[v_indiceActual]))
+			while (v_indiceActual < v_texto.Length && Char.IsDigit(v_texto[v_indiceActual]))
 			{
 				// Subtracts the character code of '0' to get each digit's value.
-				v_pasos = (v_pasos * 10) + (((int)v_indice[v_indiceActual]) - 0x30);
+				v_pasos = (v_pasos * 10) + (v_texto[v_indiceActual] - '0');
 				v_indiceActual += 1;
 			}
 			
@@ -130,12 +130,12 @@ namespace Dalrazo.Jsons.Modelos
 				throw new System.ArgumentException("Una ruta relativa debe empezar por un número entero positivo");
 			}
 			
-			if (v_indiceActual == v_indice.Length)
+			if (v_indiceActual == v_texto.Length)
 			{
 				// A string made only of digits keeps the empty reference path.
 				return new RutaJsonRelativa(v_pasos, RutaJson.Vacia);
 			}
-			var v_ruta = new RutaJson(v_indice[v_indiceActual..].ToString());
+			var v_ruta = new RutaJson(v_texto[v_indiceActual..].ToString());
 			return new RutaJsonRelativa(v_pasos, v_ruta);
 		}
 	}
