@@ -11,7 +11,7 @@ namespace Dalrazo.Jsons.Conversores
 	/// </summary>
 	public class ConversorDateTime : JsonConverter<DateTime>
 	{
-		private readonly string Format;
+		private readonly string formato;
 
 		/// <summary>
 		/// Genera un conversor para System.DateTime con formato dado
@@ -19,7 +19,7 @@ namespace Dalrazo.Jsons.Conversores
 		/// <param name="format">Formato para el String</param>
 		public ConversorDateTime(string format)
 		{
-			Format = format;
+			formato = format;
 		}
 
 		/// <summary>
@@ -31,7 +31,7 @@ namespace Dalrazo.Jsons.Conversores
 		public override void Write(Utf8JsonWriter writer, DateTime date, JsonSerializerOptions options)
 		{
 			// Formats with the invariant culture, so the output follows the format on every machine.
-			writer.WriteStringValue(date.ToString(Format, CultureInfo.InvariantCulture));
+			writer.WriteStringValue(date.ToString(formato, CultureInfo.InvariantCulture));
 		}
 
 		/// <summary>
@@ -45,7 +45,7 @@ namespace Dalrazo.Jsons.Conversores
 			// Parses with the stored format and the invariant culture, the same that Write uses;
 			// other text, such as a date with a time for ConversorDate, is parsed freely with the
 			// current culture.
-			if (DateTime.TryParseExact(reader.GetString(), Format, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime v_fecha))
+			if (DateTime.TryParseExact(reader.GetString(), formato, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime v_fecha))
 			{
 				return v_fecha;
 			}

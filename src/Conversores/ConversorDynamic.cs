@@ -132,22 +132,22 @@ public class ConversorDynamic:JsonConverter<dynamic>{
             p_escritor.WriteNullValue();
             return;
         };
-        JsonConverter converter=p_opciones.GetConverter(p_valor.GetType());
+        JsonConverter conversor=p_opciones.GetConverter(p_valor.GetType());
         // A converter registered in the options for the value's type writes it. Excluding this
         // converter keeps a value that resolves back to it from re-entering Write endlessly.
-        if(converter != this && p_opciones.Converters.Any(p_conversor => p_conversor.CanConvert(p_valor.GetType()))){
-            ((dynamic)converter).Write(p_escritor,p_valor,p_opciones);
+        if(conversor != this && p_opciones.Converters.Any(p_conversor => p_conversor.CanConvert(p_valor.GetType()))){
+            ((dynamic)conversor).Write(p_escritor,p_valor,p_opciones);
             return;
         };
         switch(p_valor){
-            case Enum entiidad:
-                ((dynamic)p_opciones.GetConverter(entiidad.GetType())).Write(p_escritor,(dynamic)entiidad,p_opciones);
+            case Enum enumerado:
+                ((dynamic)p_opciones.GetConverter(enumerado.GetType())).Write(p_escritor,(dynamic)enumerado,p_opciones);
                 break;
             case bool booleano:
                 ((dynamic)p_opciones.GetConverter(typeof(bool))).Write(p_escritor,booleano,p_opciones);
                 break;
-            case Secreto recurso:
-                ((dynamic)p_opciones.GetConverter(typeof(Secreto))).Write(p_escritor,recurso,p_opciones);
+            case Secreto secreto:
+                ((dynamic)p_opciones.GetConverter(typeof(Secreto))).Write(p_escritor,secreto,p_opciones);
                 break;
             case string texto:
                 ((dynamic)p_opciones.GetConverter(typeof(string))).Write(p_escritor,texto,p_opciones);
@@ -233,9 +233,9 @@ public class ConversorDynamic:JsonConverter<dynamic>{
                 Type tipoValor=p_valor.GetType();
                 // Writes every public instance property and then every public instance field, each
                 // passed back through Write.
-                foreach (var p in tipoValor.GetProperties(BindingFlags.Public | BindingFlags.Instance).Select(p => new {Nombre=p.Name,Valor=p.GetValue(p_valor)}).Concat(tipoValor.GetFields(BindingFlags.Public | BindingFlags.Instance).Select(p => new {Nombre=p.Name,Valor=p.GetValue(p_valor)}))){
-                    p_escritor.WritePropertyName(p.Nombre);
-                    Write(p_escritor,p.Valor,p_opciones);
+                foreach (var miembro in tipoValor.GetProperties(BindingFlags.Public | BindingFlags.Instance).Select(p => new {Nombre=p.Name,Valor=p.GetValue(p_valor)}).Concat(tipoValor.GetFields(BindingFlags.Public | BindingFlags.Instance).Select(p => new {Nombre=p.Name,Valor=p.GetValue(p_valor)}))){
+                    p_escritor.WritePropertyName(miembro.Nombre);
+                    Write(p_escritor,miembro.Valor,p_opciones);
                 };
                 p_escritor.WriteEndObject();
                 break;

@@ -38,22 +38,22 @@ namespace Dalrazo.Jsons.Conversores
                 Type v_tipoTemporal = this.tipoPredeterminado;
                 foreach ( var v_tipoPorValor in this.tiposPorValor )
                 {
-                    bool v_coninuar = true;
+                    bool v_continuar = true;
                     // An empty name list matches any object, so an entry with one would always be
                     // chosen when reached.
-                    foreach ( var v_Nombrepropiedad in v_tipoPorValor.Key )
+                    foreach ( var v_nombrePropiedad in v_tipoPorValor.Key )
                     {
                         // Each check enumerates every property again, so the cost grows with the
                         // number of properties times the number of names checked.
-                        var v_propiedadDiscriminadora = v_objetoJson.EnumerateObject().FirstOrDefault( p => p.Name.Equals( v_Nombrepropiedad, StringComparison.OrdinalIgnoreCase ) ).Value;
+                        var v_propiedadDiscriminadora = v_objetoJson.EnumerateObject().FirstOrDefault( p => p.Name.Equals( v_nombrePropiedad, StringComparison.OrdinalIgnoreCase ) ).Value;
                         if ( v_propiedadDiscriminadora.ValueKind == JsonValueKind.Undefined )
                         {
-                            v_coninuar = false;
+                            v_continuar = false;
                             break;
                         }
                     }
 
-                    if ( v_coninuar )
+                    if ( v_continuar )
                     {
                         v_tipoTemporal = v_tipoPorValor.Value;
                         break;

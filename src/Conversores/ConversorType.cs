@@ -248,11 +248,11 @@ namespace Dalrazo.Jsons.Conversores
                     }
                     p_escritor.WritePropertyName("properties");
                     p_escritor.WriteStartObject();
-                    foreach(var pl in propiedades)
+                    foreach(var propiedad in propiedades)
                     {
-                        p_escritor.WritePropertyName(pl.Nombre);
+                        p_escritor.WritePropertyName(propiedad.Nombre);
                         p_escritor.WriteStartObject();
-                        Escribe(p_escritor, pl.Tipo, p_opciones, pl.Requerido, p_tiposEnCurso);
+                        Escribe(p_escritor, propiedad.Tipo, p_opciones, propiedad.Requerido, p_tiposEnCurso);
                         p_escritor.WriteEndObject();
                     }
                     p_escritor.WriteEndObject();
@@ -261,9 +261,9 @@ namespace Dalrazo.Jsons.Conversores
                     // propiedades is a deferred query, so the reflection runs again here; the
                     // "required" array is written even when empty.
                     var requeridos = propiedades.Where(p => p.Requerido);
-                    foreach(var _ in requeridos)
+                    foreach(var requerido in requeridos)
                     {
-                        p_escritor.WriteStringValue(_.Nombre);
+                        p_escritor.WriteStringValue(requerido.Nombre);
                     }
                     p_escritor.WriteEndArray();
                     p_tiposEnCurso.Remove(p_tipo);
@@ -285,9 +285,9 @@ namespace Dalrazo.Jsons.Conversores
             p_escritor.WriteStringValue("string");
             p_escritor.WritePropertyName("enum");
             p_escritor.WriteStartArray();
-            foreach(object _ in valoresEnum)
+            foreach(object valor in valoresEnum)
             {
-                string? nombre = Enum.GetName(p_tipo, _);
+                string? nombre = Enum.GetName(p_tipo, valor);
                 // An [EnumMember] value, when present, replaces the C# member name, matching how
                 // JsonStringEnumMemberConverter writes it.
                 string? nombreEnum = p_tipo.GetMember(nombre!)[0].GetCustomAttributes(typeof(EnumMemberAttribute), false)
@@ -328,9 +328,9 @@ namespace Dalrazo.Jsons.Conversores
             {
                 p_escritor.WritePropertyName("enum");
                 p_escritor.WriteStartArray();
-                foreach(decimal _ in valoresEnumDecimal)
+                foreach(decimal valor in valoresEnumDecimal)
                 {
-                    p_escritor.WriteNumberValue(_);
+                    p_escritor.WriteNumberValue(valor);
                 }
                 p_escritor.WriteEndArray();
             }
