@@ -1,7 +1,6 @@
 using Macross.Json.Extensions;
-using Microsoft.VisualBasic;
 using Dalrazo.Utilidades;
-using System.Text. Json;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
 using System.Text.Json.Serialization.Metadata;
@@ -88,7 +87,7 @@ namespace Dalrazo.Jsons.Conversores
                            {
                                if ( e.ValueKind == JsonValueKind.String )
                                {
-                                   return (TEnum)(object)Enumeradores.MapeaEnum( e.GetString(), v_tipoEnum );
+                                   return (TEnum)Enumeradores.MapeaEnum( e.GetString(), v_tipoEnum );
                                }
 
                                if ( e.ValueKind == JsonValueKind.Number )

@@ -70,19 +70,19 @@ namespace Dalrazo.Jsons.Conversores
                 p_escritor.WritePropertyName("minimum");
                 if(p_tipo.IsAssignableTo(typeof(byte)))
                 {
-                    p_escritor.WriteNumberValue(0);
+                    p_escritor.WriteNumberValue(byte.MinValue);
                 }
                 else if(p_tipo.IsAssignableTo(typeof(sbyte)))
                 {
-                    p_escritor.WriteNumberValue(-128);
+                    p_escritor.WriteNumberValue(sbyte.MinValue);
                 }
                 else if(p_tipo.IsAssignableTo(typeof(short)))
                 {
-                    p_escritor.WriteNumberValue(-32768);
+                    p_escritor.WriteNumberValue(short.MinValue);
                 }
                 else if(p_tipo.IsAssignableTo(typeof(ushort)))
                 {
-                    p_escritor.WriteNumberValue(0);
+                    p_escritor.WriteNumberValue(ushort.MinValue);
                 }
                 else if(p_tipo.IsAssignableTo(typeof(int)))
                 {
@@ -90,7 +90,7 @@ namespace Dalrazo.Jsons.Conversores
                 }
                 else if(p_tipo.IsAssignableTo(typeof(uint)))
                 {
-                    p_escritor.WriteNumberValue(0);
+                    p_escritor.WriteNumberValue(uint.MinValue);
                 }
                 else if(p_tipo.IsAssignableTo(typeof(long)))
                 {
@@ -98,7 +98,7 @@ namespace Dalrazo.Jsons.Conversores
                 }
                 else if(p_tipo.IsAssignableTo(typeof(ulong)))
                 {
-                    p_escritor.WriteNumberValue(0);
+                    p_escritor.WriteNumberValue(ulong.MinValue);
                 }
                 else if(p_tipo.IsAssignableTo(typeof(float)))
                 {
@@ -115,19 +115,19 @@ namespace Dalrazo.Jsons.Conversores
                 p_escritor.WritePropertyName("maximum");
                 if(p_tipo.IsAssignableTo(typeof(byte)))
                 {
-                    p_escritor.WriteNumberValue(255);
+                    p_escritor.WriteNumberValue(byte.MaxValue);
                 }
                 else if(p_tipo.IsAssignableTo(typeof(sbyte)))
                 {
-                    p_escritor.WriteNumberValue(127);
+                    p_escritor.WriteNumberValue(sbyte.MaxValue);
                 }
                 else if(p_tipo.IsAssignableTo(typeof(short)))
                 {
-                    p_escritor.WriteNumberValue(32767);
+                    p_escritor.WriteNumberValue(short.MaxValue);
                 }
                 else if(p_tipo.IsAssignableTo(typeof(ushort)))
                 {
-                    p_escritor.WriteNumberValue(65535);
+                    p_escritor.WriteNumberValue(ushort.MaxValue);
                 }
                 else if(p_tipo.IsAssignableTo(typeof(int)))
                 {
@@ -321,7 +321,6 @@ namespace Dalrazo.Jsons.Conversores
                                                                .Cast<EnumMemberAttribute>().Select(p_enumMember => p_enumMember.Value).FirstOrDefault();
                     return $"{Convert.ToDecimal(v)}: {nombreEnum ?? nombre}";
                 }));
-                // Spanish text meaning "Sum of one or more preset values", followed by the list.
                 p_escritor.WriteStringValue("Sumatorio de uno o más valores preestablecidos.\r\n " + descripcion);
             }
             else
