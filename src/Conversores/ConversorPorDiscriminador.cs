@@ -117,11 +117,11 @@ namespace Dalrazo.Jsons.Conversores
         private static Func<JsonElement, object> ObtenerValorSimple<TValor>(Dictionary<System.Type, Func<JsonElement, object>> p_obtenerValor)
         {
             System.Type v_tipo = typeof(TValor);
-            foreach ( var v_obtenerValorNumerico in p_obtenerValor )
+            foreach ( var v_obtenerValor in p_obtenerValor )
             {
-                if ( v_tipo.IsAssignableTo( v_obtenerValorNumerico.Key ) )
+                if ( v_tipo.IsAssignableTo( v_obtenerValor.Key ) )
                 {
-                    return ( e ) => (TValor)v_obtenerValorNumerico.Value( e );
+                    return ( e ) => (TValor)v_obtenerValor.Value( e );
                 }
             }
 
