@@ -132,10 +132,11 @@ public class ConversorDynamic:JsonConverter<dynamic>{
             p_escritor.WriteNullValue();
             return;
         };
-        JsonConverter conversor=p_opciones.GetConverter(p_valor.GetType());
+        Type tipoValor=p_valor.GetType();
+        JsonConverter conversor=p_opciones.GetConverter(tipoValor);
         // A converter registered in the options for the value's type writes it. Excluding this
         // converter keeps a value that resolves back to it from re-entering Write endlessly.
-        if(conversor != this && p_opciones.Converters.Any(p_conversor => p_conversor.CanConvert(p_valor.GetType()))){
+        if(conversor != this && p_opciones.Converters.Any(p_conversor => p_conversor.CanConvert(tipoValor))){
             ((dynamic)conversor).Write(p_escritor,p_valor,p_opciones);
             return;
         };
@@ -230,7 +231,6 @@ public class ConversorDynamic:JsonConverter<dynamic>{
                 break;
             default:
                 p_escritor.WriteStartObject();
-                Type tipoValor=p_valor.GetType();
                 // Writes every public instance property and then every public instance field, each
                 // passed back through Write.
                 foreach (var miembro in tipoValor.GetProperties(BindingFlags.Public | BindingFlags.Instance).Select(p => new {Nombre=p.Name,Valor=p.GetValue(p_valor)}).Concat(tipoValor.GetFields(BindingFlags.Public | BindingFlags.Instance).Select(p => new {Nombre=p.Name,Valor=p.GetValue(p_valor)}))){
