@@ -45,11 +45,12 @@ namespace Dalrazo.Jsons.Conversores
 			// Parses with the stored format and the invariant culture, the same that Write uses;
 			// other text, such as a date with a time for ConversorDate, is parsed freely with the
 			// current culture.
-			if (DateTime.TryParseExact(reader.GetString(), formato, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime v_fecha))
+			string v_texto = reader.GetString();
+			if (DateTime.TryParseExact(v_texto, formato, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime v_fecha))
 			{
 				return v_fecha;
 			}
-			return DateTime.Parse(reader.GetString());
+			return DateTime.Parse(v_texto);
 		}
 	}
 }
